@@ -106,10 +106,6 @@ namespace RemoteDC
 								return;
 							}
 						}
-											
-						if (clientSocket != null && clientSocket.IsConnected ()) {
-							clientSocket.BeginReceive (header, 0, header.Length, SocketFlags.None, new AsyncCallback (OnReceiveHeader), clientSocket);
-						}
 						
 						if (offset == length) {
 							stream.Position = 0;
@@ -123,6 +119,10 @@ namespace RemoteDC
 							RunOnUiThread (() => {
 								imageView.SetImageBitmap (bm);
 							});
+						}
+						
+						if (clientSocket != null && clientSocket.IsConnected ()) {
+							clientSocket.BeginReceive (header, 0, header.Length, SocketFlags.None, new AsyncCallback (OnReceiveHeader), clientSocket);
 						}
 					}
 				} else if (clientSocket != null && clientSocket.IsConnected ()) {
