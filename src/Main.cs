@@ -77,9 +77,14 @@ namespace RemoteDC
 		void OnAccept (IAsyncResult ar)
 		{
 			try {
-				clientSocket = serverSocket.EndAccept (ar);
+				Socket socket = serverSocket.EndAccept (ar);
+				lock (this) {
+					if (clientSocket != null)
+						clientSocket.Close ();
+					clientSocket = socket;
+				}
 				serverSocket.BeginAccept (new AsyncCallback (OnAccept), null);
-				clientSocket.BeginReceive (header, 0, header.Length, SocketFlags.None, new AsyncCallback (OnReceiveHeader), clientSocket);
+				socket.BeginReceive (header, 0, header.Length, SocketFlags.None, new AsyncCallback (OnReceiveHeader), socket);
 				clientPollTimer.Change (0, 1000);
 			} catch (Exception exception) {
 				System.Console.WriteLine (exception.Message);
@@ -88,9 +93,11 @@ namespace RemoteDC
 		
 		void OnReceiveHeader (IAsyncResult ar)
 		{
+			Socket clientSocket = (Socket) ar.AsyncState;
 			lock (this) {
 			try {
-				clientSocket.EndReceive (ar);
+				for (int read = clientSocket.EndReceive (ar), count = read; read > 0 && count < header.Length; count += read)
+					read = clientSocket.Receive (header, count, header.Length - count, SocketFlags.None);
 				if (header [0] == (byte)'J' && header [1] == (byte)'o' && header [2] == (byte)'y' && header [3] == (byte)' ') {
 					int length = (header [4] + (header [5] << 8) + (header [6] << 16) + (header [7] << 24));
 					using (MemoryStream stream = new MemoryStream ()) {

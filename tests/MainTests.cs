@@ -10,7 +10,7 @@ using Xunit;
 
 namespace RemoteDC.Tests
 {
-	// One activity for all, as port 1234 stays bound; each client leaves before the next comes.
+	// One activity for all, as port 1234 stays bound.
 	public class MainTests
 	{
 		static ImageView view;
@@ -87,7 +87,9 @@ namespace RemoteDC.Tests
 		public void ShowsFramesInTurnAndDisposesTheOld ()
 		{
 			Send (stream => {
-				stream.Write (Frame (2, 3));
+				stream.Write (Encoding.ASCII.GetBytes ("Joy"));
+				Thread.Sleep (100);
+				stream.Write (Frame (2, 3).Skip (3).ToArray ());
 				WaitFor (() => Shows (2, 3));
 				Bitmap first = view.Bitmap;
 				// a frame of several reads, the next one right behind it
@@ -112,7 +114,14 @@ namespace RemoteDC.Tests
 		[Fact]
 		public void ShowsTheNextClientAfterOneLeft ()
 		{
-			Send (stream => stream.Write (Frame (2, 2)));
+			TcpClient first = new TcpClient ("127.0.0.1", 1234);
+			Send (stream => {
+				stream.Write (Frame (2, 2));
+				WaitFor (() => Shows (2, 2));
+				first.Close ();
+				stream.Write (Frame (4, 4));
+				WaitFor (() => Shows (4, 4));
+			});
 			Send (stream => stream.Write (Frame (6, 5)));
 			WaitFor (() => Shows (6, 5));
 		}
