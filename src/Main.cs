@@ -37,13 +37,13 @@ namespace RemoteDC
 		void HideStatusBar ()
 		{
 			View view = FindViewById (Resource.Id.imageView);			
-			IntPtr cls = JNIEnv.GetMethodID (view.Class.Handle, "setSystemUiVisibility", "(I)V");
+			IntPtr methodId = JNIEnv.GetMethodID (view.Class.Handle, "setSystemUiVisibility", "(I)V");
 			
 			int SYSTEM_UI_FLAG_LOW_PROFILE     = 0x00000001;
 			int SYSTEM_UI_FLAG_HIDE_NAVIGATION = 0x00000002;
 			int SYSTEM_UI_FLAG_FULLSCREEN      = 0x00000400;
 			
-			JNIEnv.CallVoidMethod (view.Handle, cls,
+			JNIEnv.CallVoidMethod (view.Handle, methodId,
 					new JValue (SYSTEM_UI_FLAG_LOW_PROFILE |
 					            SYSTEM_UI_FLAG_HIDE_NAVIGATION |
 					            SYSTEM_UI_FLAG_FULLSCREEN));
