@@ -98,7 +98,7 @@ namespace RemoteDC
 			try {
 				for (int read = clientSocket.EndReceive (ar), count = read; read > 0 && count < header.Length; count += read)
 					read = clientSocket.Receive (header, count, header.Length - count, SocketFlags.None);
-				if (header [0] == (byte)'J' && header [1] == (byte)'o' && header [2] == (byte)'y' && header [3] == (byte)' ') {
+				if (header [0] == 'J' && header [1] == 'o' && header [2] == 'y' && header [3] == ' ') {
 					int length = (header [4] + (header [5] << 8) + (header [6] << 16) + (header [7] << 24));
 					using (MemoryStream stream = new MemoryStream ()) {
 						byte[] chunk = new byte[8192];
